@@ -193,5 +193,63 @@ namespace selnovia.tests
             }
             Assert.Equal(LCStatus.OUTPUT_LC_MOTION_PREDICTION, drive.lost());
         }
+
+        [Fact]
+        public void dumpListsTheCandidateRootsAndLinks()
+        {
+            Drive drive = new Drive();
+            drive.driveRoute(382);
+            System.IO.StringWriter output = new System.IO.StringWriter();
+            System.IO.TextWriter console = System.Console.Out;
+            System.Console.SetOut(output);
+            try
+            {
+                LCRepository.dumpCandidates("near the junction");
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.Equal(new string[] { "near the junction", "root 1(10000 ROUTE)", "root -1(3000)", "link 2(5801 ROUTE)", "link 5(3801)", "" },
+                    output.ToString().Split(System.Environment.NewLine));
+        }
+
+        [Fact]
+        public void resetForgetsTheHistoryAndTheNextFixesReacquireTheRoute()
+        {
+            Drive drive = new Drive();
+            drive.driveRoute(82);
+            drive.m_corrector.resetGPSdata();
+            drive.lost();
+            Assert.Equal(LCStatus.OUTPUT_LC_OK, drive.fix(0, 112, 0, 150));
+            Assert.Equal(new int[] { 1, 112 }, new int[] { drive.m_result.m_linkID, drive.m_result.m_yPosition });
+            for (int distance = 127; distance < 700; distance += 15)
+            {
+                int[] point = Drive.routePoint(distance);
+                drive.fix(point[0], point[1], point[2], 150);
+            }
+            Assert.Equal(new int[] { LCStatus.OUTPUT_LC_OK, 2, 297 }, new int[] { drive.m_result.m_status, drive.m_result.m_linkID, drive.m_result.m_xPosition });
+        }
+
+        [Fact]
+        public void predictionStopsAtTheDestinationAndHoldsThere()
+        {
+            string[][] maps = { null, new string[] { "origin 47500000 19050000", "segment 1 3 t 0 0 0 400", "route 1" } };
+            int[] driveTo = { 1367, 352 };
+            int[] destinationY = { 1000, 400 };
+            for (int map = 0; map < 2; map++)
+            {
+                Drive drive = new Drive(map: maps[map]);
+                drive.driveRoute(driveTo[map]);
+                int y = drive.m_result.m_yPosition;
+                for (int i = 0; i < 15; i++)
+                {
+                    Assert.Equal(LCStatus.OUTPUT_LC_NO_UPDATE, drive.lost());
+                    Assert.InRange(drive.m_result.m_yPosition, y, destinationY[map]);
+                    y = drive.m_result.m_yPosition;
+                }
+                Assert.Equal(destinationY[map], y);
+            }
+        }
     }
 }

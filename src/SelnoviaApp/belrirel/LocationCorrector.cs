@@ -1716,7 +1716,7 @@ namespace selnovia.lc
 							}
 						}
 						
-						if (!LCRepository.m_isInTunnel || tempCandidate.m_segment.m_visualType == Segment.VISUAL_TYPE_TUNNEL)
+						if (tempCandidate != null && (!LCRepository.m_isInTunnel || tempCandidate.m_segment.m_visualType == Segment.VISUAL_TYPE_TUNNEL))
 						{
 							if (tempCandidate != null)
 							{
@@ -1965,6 +1965,9 @@ namespace selnovia.lc
 			LCRepository.resetGPSdata();
 			LCRepository.clearAllCandidates();
 			LCRepository.clearAll();
+			m_winnerCandidate = null;
+			m_prevWinnerCandidate = null;
+			m_secondaryWinnerCandidate = null;
 		}
 	}
 }

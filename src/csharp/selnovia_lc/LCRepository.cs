@@ -276,7 +276,7 @@ namespace selnovia.lc
                 m_candidateLinksPool[i].clear();
                 m_candidateLinksPool[i] = null;
             }
-            m_candidateLinksPool = null;
+            m_candidateLinksPool = new CandidateLink[START_OF_ROUTE_MAX_VELOCITY];
             m_lastCandidateInPool = -1;
             //unallocate candidate roots
             m_candidateRoots = new CandidateLink[MAX_PREDICTION_JUNCTIONS * 2];
@@ -330,6 +330,15 @@ namespace selnovia.lc
 
         public static void dumpCandidates(String title)
         {
+            Console.WriteLine(title);
+            for (int i = 0; i <= m_lastCandidateRoot; i++)
+            {
+                Console.WriteLine("root " + m_candidateRoots[i].toStr());
+            }
+            for (int i = 0; i <= m_lastCandidateLink; i++)
+            {
+                Console.WriteLine("link " + m_candidateLinks[i].toStr());
+            }
         }
     }
 }

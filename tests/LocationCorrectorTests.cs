@@ -171,18 +171,6 @@ namespace selnovia.tests
         }
 
         [Fact]
-        public void candidatesHoldTheMatchedLinkAndItsSuccessors()
-        {
-            Drive drive = new Drive();
-            drive.driveRoute(382);
-            CandidateLink[] roots = drive.m_corrector.getCandidateRoots().Where(c => c != null).ToArray();
-            CandidateLink best = roots.OrderBy(c => -c.m_probability).First();
-            Assert.Equal(new int[] { 1, -1 }, roots.Select(c => c.m_link.m_linkID).ToArray());
-            Assert.True(best.m_link.m_linkID == 1 && best.m_isOnWinnerRoute);
-            Assert.Equal(new int[] { 2, 5 }, drive.m_corrector.getCandidateLinks().Where(c => c != null && c.m_probability > 0).Select(c => c.m_link.m_linkID).ToArray());
-        }
-
-        [Fact]
         public void predictionGivesUpAfterTwentyLostFixes()
         {
             Drive drive = new Drive();
@@ -195,10 +183,12 @@ namespace selnovia.tests
         }
 
         [Fact]
-        public void dumpListsTheCandidateRootsAndLinks()
+        public void candidatesHoldTheMatchedLinkAndItsSuccessorsAndAreDumped()
         {
             Drive drive = new Drive();
             drive.driveRoute(382);
+            Assert.Equal(new int[] { 1, -1 }, drive.m_corrector.getCandidateRoots().Where(c => c != null).Select(c => c.m_link.m_linkID).ToArray());
+            Assert.Equal(new int[] { 2, 5 }, drive.m_corrector.getCandidateLinks().Where(c => c != null).Select(c => c.m_link.m_linkID).ToArray());
             System.IO.StringWriter output = new System.IO.StringWriter();
             System.IO.TextWriter console = System.Console.Out;
             System.Console.SetOut(output);

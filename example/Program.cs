@@ -67,7 +67,7 @@ namespace selnovia.example
                     packet.m_numberOfSatellites = int.Parse(words[8]);
                     int status = corrector.filter(packet, outPacket, result);
                     Console.WriteLine(words[1] + " " + typeof(LCStatus).GetFields().First(f => (int)f.GetValue(null) == status).Name + " "
-                            + string.Join(" ", typeof(LCResult).GetFields().Skip(1).Select(f => f.Name.Substring(2) + "=" + f.GetValue(result)))
+                            + string.Join(" ", typeof(LCResult).GetFields().Where(f => f.Name != "m_status").Select(f => f.Name.Substring(2) + "=" + f.GetValue(result)))
                             + " outLat=" + outPacket.m_lat + " outLon=" + outPacket.m_lon);
                     break;
                 case "cancel":

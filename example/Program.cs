@@ -38,7 +38,7 @@ namespace selnovia.example
                         runCommand(corrector, words, outPacket, result);
                     }
                 }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+                catch (Exception e) when (e is FormatException || e is OverflowException || e is IndexOutOfRangeException)
                 {
                     Console.WriteLine("line " + lineNumber + ": " + lines[lineNumber - 1] + " (" + e.Message + ")");
                 }

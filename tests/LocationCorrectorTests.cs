@@ -115,6 +115,13 @@ namespace selnovia.tests
             Assert.Equal(new int[] { 0, 94, 302, 1 }, new int[] { drive.m_result.m_linkID, drive.m_result.m_distanceToCorridor, drive.m_result.m_headingToCorridor, drive.m_result.m_closestRouteSegID });
             Assert.Equal(LCStatus.OUTPUT_LC_OUTOFCORRIDOR, drive.fix(300, 82, 0, 150));
             Assert.Equal(new int[] { 0, 304, 279, 1 }, new int[] { drive.m_result.m_linkID, drive.m_result.m_distanceToCorridor, drive.m_result.m_headingToCorridor, drive.m_result.m_closestRouteSegID });
+
+            // after the road is lost, the candidates are found afresh: the side street east of the second junction
+            drive = new Drive();
+            drive.driveRoute(772);
+            Assert.Equal(LCStatus.OUTPUT_LC_OFFROUTE, drive.fix(387, 320, 90, 150));
+            Assert.Equal(LCStatus.OUTPUT_LC_OUTOFCORRIDOR, drive.fix(432, 335, 90, 150));
+            Assert.Equal(new int[] { 6, 432, 400 }, new int[] { drive.m_result.m_linkID, drive.m_result.m_xPosition, drive.m_result.m_yPosition });
         }
 
         [Fact]

@@ -1244,7 +1244,7 @@ namespace selnovia.lc
 			
 			for (int i = 0; i < root.m_accessibleSuccessors.Length; i++)
 			{
-				if (root.m_accessibleSuccessors[i] != null && root.m_accessibleSuccessors[i].m_link.m_linkID == root.m_link.m_linkID && distanceFromPrevPosition < root.m_accessibleSuccessors[i].m_distanceFromPrevPosition)
+				if (root.m_accessibleSuccessors[i] != null && root.m_accessibleSuccessors[i].m_link.m_linkID == root.m_link.m_nextLink && distanceFromPrevPosition < root.m_accessibleSuccessors[i].m_distanceFromPrevPosition)
 				{
 					setWinnerPathFlag(root.m_accessibleSuccessors[i], distToEnd);
 				}

@@ -41,6 +41,11 @@ namespace selnovia.lc
                 result = LCRepository.m_candidateLinksPool[LCRepository.m_lastCandidateInPool];
                 LCRepository.m_candidateLinksPool[LCRepository.m_lastCandidateInPool] = null;
                 LCRepository.m_lastCandidateInPool--;
+                result.m_distanceFromPrevPosition = int.MaxValue;
+                result.m_isExpanded = false;
+                result.m_isOnWinnerPath = false;
+                result.m_isOnWinnerRoute = false;
+                result.m_cycleCount = 0;
             }
             else
             {
@@ -279,7 +284,7 @@ namespace selnovia.lc
             }
             //If the journey is a pedestrian journey, lower the
             //probability if this sub-link is further away from the destination
-            if (LCRepository.m_isPedestrian)
+            if (LCRepository.m_isPedestrian && m_winnerLineIndex != -1)
             {
                 if (isThisSideCloserToDestination())
                 {

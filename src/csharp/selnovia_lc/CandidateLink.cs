@@ -288,13 +288,13 @@ namespace selnovia.lc
             {
                 if (isThisSideCloserToDestination())
                 {
-                    m_probability += 3;
+                    m_probability += LCRepository.ROAD_SIDE_BONUS;
                 }
                 else
                 {
-                    if (m_probability >= 3)
+                    if (m_probability >= LCRepository.ROAD_SIDE_BONUS)
                     {
-                        m_probability -= 3;
+                        m_probability -= LCRepository.ROAD_SIDE_BONUS;
                     }
                 }
             }

@@ -42,9 +42,9 @@ namespace selnovia.lc
         //road side related paramters
         public const int ROAD_SIDE_BONUS = 3;
         public const int COVER_RADIUS = 70;
-        public const int COVER_SQR_RADIUS = 70 * 70;
+        public const int COVER_SQR_RADIUS = COVER_RADIUS * COVER_RADIUS;
         public const int MAX_ANGLE_DIFF = 60;
-        public const int SQR_MAX_ANGLE_DIFF = 60 * 60;
+        public const int SQR_MAX_ANGLE_DIFF = MAX_ANGLE_DIFF * MAX_ANGLE_DIFF;
         public const int SQR_START_OF_ROUTE_RADIUS = 100 * 100;
         public const int START_OF_ROUTE_MAX_VELOCITY = 150;
         //route constraints related parameters
@@ -155,8 +155,8 @@ namespace selnovia.lc
         public static int VELOCITY_THRESHOLD_FOR_RELIABLE_HEADING =
                 PED_VELOCITY_THRESHOLD_FOR_RELIABLE_HEADING;
         public static int MIN_ERROR_RANGE = PED_MIN_ERROR_RANGE;
-        public static int MAX_SPEED_CHANGE_PER_SEC = 55;
-        public static int MAX_HEADING_CHANGE_PER_SEC = 361;
+        public static int MAX_SPEED_CHANGE_PER_SEC = PED_MAX_SPEED_CHANGE_PER_SEC;
+        public static int MAX_HEADING_CHANGE_PER_SEC = PED_MAX_HEADING_CHANGE_PER_SEC;
         public static int MAX_SPEED_TO_STOP_DETECTION = PED_MAX_SPEED_TO_STOP_DETECTION;
         public static int MIN_SPEED_TO_STOP_DETECTION = PED_MIN_SPEED_TO_STOP_DETECTION;
 
@@ -182,10 +182,10 @@ namespace selnovia.lc
                 ROUTE_PERSISTENT_BONUS_WEIGHT = PED_ROUTE_PERSISTENT_BONUS_WEIGHT;
                 VELOCITY_THRESHOLD_FOR_RELIABLE_HEADING = PED_VELOCITY_THRESHOLD_FOR_RELIABLE_HEADING;
                 MIN_ERROR_RANGE = PED_MIN_ERROR_RANGE;
-                MAX_SPEED_TO_STOP_DETECTION = 0;
-                MIN_SPEED_TO_STOP_DETECTION = 0;
-                MAX_SPEED_CHANGE_PER_SEC = 55;
-                MAX_HEADING_CHANGE_PER_SEC = 361;
+                MAX_SPEED_TO_STOP_DETECTION = PED_MAX_SPEED_TO_STOP_DETECTION;
+                MIN_SPEED_TO_STOP_DETECTION = PED_MIN_SPEED_TO_STOP_DETECTION;
+                MAX_SPEED_CHANGE_PER_SEC = PED_MAX_SPEED_CHANGE_PER_SEC;
+                MAX_HEADING_CHANGE_PER_SEC = PED_MAX_HEADING_CHANGE_PER_SEC;
             }
             //Auto
             else
@@ -198,10 +198,10 @@ namespace selnovia.lc
                 ROUTE_PERSISTENT_BONUS_WEIGHT = CAR_ROUTE_PERSISTENT_BONUS_WEIGHT;
                 VELOCITY_THRESHOLD_FOR_RELIABLE_HEADING = CAR_VELOCITY_THRESHOLD_FOR_RELIABLE_HEADING;
                 MIN_ERROR_RANGE = CAR_MIN_ERROR_RANGE;
-                MAX_SPEED_TO_STOP_DETECTION = 23;
-                MIN_SPEED_TO_STOP_DETECTION = 9;
-                MAX_SPEED_CHANGE_PER_SEC = 55;
-                MAX_HEADING_CHANGE_PER_SEC = 30;
+                MAX_SPEED_TO_STOP_DETECTION = CAR_MAX_SPEED_TO_STOP_DETECTION;
+                MIN_SPEED_TO_STOP_DETECTION = CAR_MIN_SPEED_TO_STOP_DETECTION;
+                MAX_SPEED_CHANGE_PER_SEC = CAR_MAX_SPEED_CHANGE_PER_SEC;
+                MAX_HEADING_CHANGE_PER_SEC = CAR_MAX_HEADING_CHANGE_PER_SEC;
             }
         }
         //      Called by auto-router to clean route calculation when switching modes

@@ -15,7 +15,7 @@ namespace selnovia.lc
 		// Maximum limit for correcting GPS point to match to base map.
 		private const int MAX_CORRECTION = 105;
 		// Value for heading if heading is not valid
-		private const int HEADING_NOT_VALID = -2147483648;
+		private const int HEADING_NOT_VALID = int.MinValue;
 		//  Max number of segments close to GPS to use when resetting
 		private const int MAX_NUM_OF_CLOSEST_SEGS_TO_GPS_TO_USE_AFTER_RESET = 5;
 		// minimum validation probability
@@ -248,7 +248,7 @@ namespace selnovia.lc
 			
 			if (newGPSPacket.m_status == GPSStatus.GPS_VALID)
 			{
-				if (newGPSPacket.m_posAccuracy > 51 || (newGPSPacket.m_numberOfSatellites > 0 && newGPSPacket.m_numberOfSatellites < 5))
+				if (newGPSPacket.m_posAccuracy > LCRepository.GPS_MAX_VALID_ERROR_RADIUS || (newGPSPacket.m_numberOfSatellites > 0 && newGPSPacket.m_numberOfSatellites < LCRepository.GPS_MIN_VALID_SAT_NUM))
 					newGPSPacket.m_status = GPSStatus.GPS_INVALIDE;
 			}
 			
@@ -258,7 +258,7 @@ namespace selnovia.lc
 			//    and should still consider valid even if they have big jumps. Currently I avoid
 			//     INVALID velocity.
 			//
-			if (newGPSPacket.m_velocity > 700 && newGPSPacket.m_status == GPSStatus.GPS_VALID)
+			if (newGPSPacket.m_velocity > LCRepository.GPS_MAX_VALID_SPEED && newGPSPacket.m_status == GPSStatus.GPS_VALID)
 			{
 				if (LCRepository.m_prevGpsPacket.m_status == GPSStatus.GPS_VALID)
 				{
@@ -268,7 +268,7 @@ namespace selnovia.lc
 				else if (LCRepository.m_prevGpsPacket.m_status != GPSStatus.GPS_NONE && LCRepository.m_prevGpsPacket.m_status != GPSStatus.GPS_DELAY)
 				{
 					int calcSpeed = calcSpeedBetweenTwoPackets(LCRepository.m_prevGpsPacket, newGPSPacket);
-					if (calcSpeed > 700)
+					if (calcSpeed > LCRepository.GPS_MAX_VALID_SPEED)
 						calcSpeed = 0;
 					newGPSPacket.m_velocity = calcSpeed;
 				}
@@ -319,7 +319,7 @@ namespace selnovia.lc
 							LCRepository.m_ignoredStoppedGpsPacketCounter = 1;
 						}
 						
-						if (LCRepository.m_ignoredStoppedGpsPacketCounter >= 3)
+						if (LCRepository.m_ignoredStoppedGpsPacketCounter >= LCRepository.GPS_STOP_DETECTION_BREAK_COUNTER)
 						{
 							LCRepository.m_isInStop = false;
 							
@@ -1262,7 +1262,7 @@ namespace selnovia.lc
 			bool isInCoverRadius = false;
 			for (int i = 0; !isInCoverRadius && i < segment.m_nPoints - 1; i++)
 			{
-				isInCoverRadius = GeomUtils.pointToLineSqrDistance(LCRepository.m_projectedGPSPoint[0], LCRepository.m_projectedGPSPoint[1], segment.m_xPoints[i], segment.m_yPoints[i], segment.m_xPoints[i + 1], segment.m_yPoints[i + 1]) < 4900;
+				isInCoverRadius = GeomUtils.pointToLineSqrDistance(LCRepository.m_projectedGPSPoint[0], LCRepository.m_projectedGPSPoint[1], segment.m_xPoints[i], segment.m_yPoints[i], segment.m_xPoints[i + 1], segment.m_yPoints[i + 1]) < LCRepository.COVER_SQR_RADIUS;
 			}
 			return isInCoverRadius;
 		}
@@ -1287,7 +1287,7 @@ namespace selnovia.lc
 				endPointY = link.m_segment.m_yPoints[0];
 			}
 			
-			return GeomUtils.pointToPointSqrDistance(LCRepository.m_projectedGPSPoint[0], LCRepository.m_projectedGPSPoint[1], endPointX, endPointY) < 4900;
+			return GeomUtils.pointToPointSqrDistance(LCRepository.m_projectedGPSPoint[0], LCRepository.m_projectedGPSPoint[1], endPointX, endPointY) < LCRepository.COVER_SQR_RADIUS;
 		}
 		
 
@@ -1401,7 +1401,7 @@ namespace selnovia.lc
 		/// </summary>
 		private void  determineErrorRange()
 		{
-			int errorRange = 70;
+			int errorRange = LCRepository.MAX_ERROR_RANGE;
 			LCRepository.m_sqrErrorRange = errorRange * errorRange;
 		}
 		
@@ -1414,7 +1414,7 @@ namespace selnovia.lc
 			if (LCRepository.m_isStartOfRoute)
 			{
 				long distToOrigin = GeomUtils.pointToPointSqrDistance(LCRepository.m_projectedGPSPoint[0], LCRepository.m_projectedGPSPoint[1], LCRepository.m_originGPSPoint[0], LCRepository.m_originGPSPoint[1]);
-				LCRepository.m_isStartOfRoute = (m_prevResult == null || m_prevResult.m_status != LCStatus.OUTPUT_LC_OK) && distToOrigin < 10000 && LCRepository.m_lastReliableVelocity < 150;
+				LCRepository.m_isStartOfRoute = (m_prevResult == null || m_prevResult.m_status != LCStatus.OUTPUT_LC_OK) && distToOrigin < LCRepository.SQR_START_OF_ROUTE_RADIUS && LCRepository.m_lastReliableVelocity < LCRepository.START_OF_ROUTE_MAX_VELOCITY;
 			}
 		}
 		
@@ -1460,13 +1460,13 @@ namespace selnovia.lc
 			
 			if (LCRepository.m_isPedestrian)
 			{
-				LCRepository.m_routePersistenceCount = 10;
+				LCRepository.m_routePersistenceCount = LCRepository.MAX_ROUTE_PERSISTENCE;
 			}
 			else if (m_winnerCandidate.m_isOnWinnerRoute)
 			{
 				if (m_winnerCandidate == m_secondaryWinnerCandidate)
 				{
-					if (LCRepository.m_routePersistenceCount < 10)
+					if (LCRepository.m_routePersistenceCount < LCRepository.MAX_ROUTE_PERSISTENCE)
 						LCRepository.m_routePersistenceCount++;
 				}
 				else if (LCRepository.m_routePersistenceCount > 0)
@@ -1475,7 +1475,7 @@ namespace selnovia.lc
 			else
 				LCRepository.m_routePersistenceCount = 5;
 			
-			LCRepository.m_routePersistenceBonus = (LCRepository.m_routePersistenceCount * 10000 / 10 * LCRepository.ROUTE_PERSISTENT_BONUS_WEIGHT) / MAX_VELOCITY_TO_DELAY_MOTION_PREDICTION_IN_JUNCTION;
+			LCRepository.m_routePersistenceBonus = (LCRepository.m_routePersistenceCount * 10000 / LCRepository.MAX_ROUTE_PERSISTENCE * LCRepository.ROUTE_PERSISTENT_BONUS_WEIGHT) / MAX_VELOCITY_TO_DELAY_MOTION_PREDICTION_IN_JUNCTION;
 		}
 		
 
@@ -1580,7 +1580,7 @@ namespace selnovia.lc
 				return true;
 			}
 			
-			if (m_prevWinnerCandidate == null || LCRepository.m_lastReliableVelocity < 0 || !m_prevWinnerCandidate.m_link.m_isFullLink || LCRepository.m_numConsecutiveNullPackets > 20)
+			if (m_prevWinnerCandidate == null || LCRepository.m_lastReliableVelocity < 0 || !m_prevWinnerCandidate.m_link.m_isFullLink || LCRepository.m_numConsecutiveNullPackets > LCRepository.MAX_CONSECUTIVE_NULL_PACKETS)
 				return false;
 			
 			// setting the passed junction map to true if the last status is not OUTPUT_LC_MOTION_PREDICTION
@@ -1594,7 +1594,7 @@ namespace selnovia.lc
 			}
 			
 			// do not predict if the limit has been reached
-			if ((LCRepository.m_passedJunctions >= 10 || LCRepository.m_predictionTimeElapsed >= long.MaxValue))
+			if ((LCRepository.m_passedJunctions >= LCRepository.MAX_PREDICTION_JUNCTIONS || LCRepository.m_predictionTimeElapsed >= LCRepository.MAX_PREDICTION_TIME))
 			{
 				//in a tunnel then try to use it!
 				if (!LCRepository.m_isInTunnel)
@@ -1658,7 +1658,7 @@ namespace selnovia.lc
 						if (delayMotionPredictionInJunc)
 						{
 							LCRepository.m_junctionDelayCount++;
-							if (LCRepository.m_junctionDelayCount <= 2)
+							if (LCRepository.m_junctionDelayCount <= LCRepository.JUNCTION_DELAY)
 							{
 								lcResult.copy(m_prevResult);
 								lcResult.m_status = LCStatus.OUTPUT_LC_NO_UPDATE;
@@ -1676,7 +1676,7 @@ namespace selnovia.lc
 						}
 					}
 					
-					if (LCRepository.m_passedJunctions < 10 || LCRepository.m_isInTunnel)
+					if (LCRepository.m_passedJunctions < LCRepository.MAX_PREDICTION_JUNCTIONS || LCRepository.m_isInTunnel)
 					{
 						int i;
 						for (i = 0; i < candidateToFollow.m_accessibleSuccessors.Length; i++)
@@ -1862,7 +1862,7 @@ namespace selnovia.lc
 			else if (lcResult.m_status == LCStatus.OUTPUT_LC_OUTOFCORRIDOR || lcResult.m_status == LCStatus.OUTPUT_LC_OFFROUTE)
 			{
 				LCRepository.m_repository.fillSegment(LCRepository.m_closestRouteLinkID, m_workSegment);
-				int[] pointOnCorridor = TopologyUtil.getPositionFromLinkDistance(m_workSegment, LCRepository.m_closestRouteLinkID > 0, LCRepository.m_distOnClosestRouteLink + 50);
+				int[] pointOnCorridor = TopologyUtil.getPositionFromLinkDistance(m_workSegment, LCRepository.m_closestRouteLinkID > 0, LCRepository.m_distOnClosestRouteLink + LCRepository.DISTANCE_AHEAD);
 				
 				// calculate the distance and heading towards the corridor
 				if (m_winnerCandidate == null)

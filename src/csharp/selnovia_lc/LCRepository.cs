@@ -162,9 +162,9 @@ namespace selnovia.lc
 
         public static void init()
         {
-            m_candidateLinksPool = new CandidateLink[START_OF_ROUTE_MAX_VELOCITY];
+            m_candidateLinksPool = new CandidateLink[150];
             m_candidateRoots = new CandidateLink[10+2*MAX_PREDICTION_JUNCTIONS];
-            m_candidateLinks = new CandidateLink[START_OF_ROUTE_MAX_VELOCITY];
+            m_candidateLinks = new CandidateLink[150];
             m_tmpResult = new int[3];
         }
 
@@ -276,7 +276,7 @@ namespace selnovia.lc
                 m_candidateLinksPool[i].clear();
                 m_candidateLinksPool[i] = null;
             }
-            m_candidateLinksPool = new CandidateLink[START_OF_ROUTE_MAX_VELOCITY];
+            m_candidateLinksPool = new CandidateLink[150];
             m_lastCandidateInPool = -1;
             //unallocate candidate roots
             m_candidateRoots = new CandidateLink[MAX_PREDICTION_JUNCTIONS * 2];

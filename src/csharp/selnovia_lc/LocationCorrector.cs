@@ -226,7 +226,7 @@ namespace selnovia.lc
 				int dTimeMili = (int) (gps2.m_creationTime - gps1.m_creationTime);
 				if (dTimeMili > 0)
 				{
-					result = (dist * 10 * MIN_VALID_PROBABILITY) / dTimeMili;
+					result = (dist * 10 * 1000) / dTimeMili;
 				}
 			}
 			return result;
@@ -643,11 +643,11 @@ namespace selnovia.lc
 					dt = (int) (currPacket.m_creationTime - prevPacket.m_creationTime);
 			}
 			else
-				dt = MIN_VALID_PROBABILITY;
+				dt = 1000;
 			
 			// assure minimum delata time given by LC_MIN_POSSIBLE_TIMEDIFFERENCE_BETWEEN_PACKETS
-			if (dt < MIN_VALID_PROBABILITY)
-				dt = MIN_VALID_PROBABILITY;
+			if (dt < 1000)
+				dt = 1000;
 			
 			return dt;
 		}
@@ -711,7 +711,7 @@ namespace selnovia.lc
 		/// <returns>the change of speed (in mm/s^2)</returns>
 		private int calculateSpeedChange( int deltaTimeMiliSec, int prevGpsPacketVelocity, int currGpsPacketVelocity )
 		{
-			int acceleration = (currGpsPacketVelocity - prevGpsPacketVelocity) * MIN_VALID_PROBABILITY;
+			int acceleration = (currGpsPacketVelocity - prevGpsPacketVelocity) * 1000;
 			int speedChangePerSec = acceleration / deltaTimeMiliSec;
 			if (speedChangePerSec < 0)
 				return - speedChangePerSec;
@@ -734,7 +734,7 @@ namespace selnovia.lc
 				directionChange += 360;
 			
 			int directionChange180 = (directionChange > 180) ? 360 - directionChange : directionChange;
-			int directionChangePerSec = directionChange180 * MIN_VALID_PROBABILITY;
+			int directionChangePerSec = directionChange180 * 1000;
 			return directionChangePerSec / deltaTimeMiliSec;
 		}
 		
@@ -1475,7 +1475,7 @@ namespace selnovia.lc
 			else
 				LCRepository.m_routePersistenceCount = 5;
 			
-			LCRepository.m_routePersistenceBonus = (LCRepository.m_routePersistenceCount * 10000 / LCRepository.MAX_ROUTE_PERSISTENCE * LCRepository.ROUTE_PERSISTENT_BONUS_WEIGHT) / MAX_VELOCITY_TO_DELAY_MOTION_PREDICTION_IN_JUNCTION;
+			LCRepository.m_routePersistenceBonus = (LCRepository.m_routePersistenceCount * 10000 / LCRepository.MAX_ROUTE_PERSISTENCE * LCRepository.ROUTE_PERSISTENT_BONUS_WEIGHT) / 100;
 		}
 		
 
@@ -1892,7 +1892,7 @@ namespace selnovia.lc
 			}
 			else
 			{
-				if (!findClosestPointOnRoute(LCRepository.m_closestPointOnRoute[0], LCRepository.m_closestPointOnRoute[1], MAX_VELOCITY_TO_DELAY_MOTION_PREDICTION_IN_JUNCTION))
+				if (!findClosestPointOnRoute(LCRepository.m_closestPointOnRoute[0], LCRepository.m_closestPointOnRoute[1], 100))
 					return false;
 			}
 			return true;

@@ -56,7 +56,7 @@ namespace selnovia.lc
 		/// Initializes the Location Corrector engine
 		/// NOTE: Native: LcInitialize
 		/// </summary>
-		/// 1 <param name="repository">reference to data repository</param>
+		/// <param name="repository">reference to data repository</param>
 		/// <param name="topoUtil">reference to topology utilities</param>
 		public virtual void  init( IRepository repository, TopologyUtil topoUtil )
 		{
@@ -71,7 +71,7 @@ namespace selnovia.lc
 		/// Initializes routhe information
 		/// NOTE: Native: LcIntiailzeRouteInformation
 		/// </summary>
-		/// 1 <param name="originGPSLat">origin GPS latitude</param>
+		/// <param name="originGPSLat">origin GPS latitude</param>
 		/// <param name="originGPSLon">origin GPS longitude</param>
 		/// <param name="corridorRadius">radius of corridor around the route</param>
 		/// <param name="originRadius">origin radius</param>
@@ -148,7 +148,7 @@ namespace selnovia.lc
 		/// Calculates X and Y differences used for syncing GPS output with map rendering.
 		/// NOTE: Native: calcDiff
 		/// </summary>
-		/// 1 <param name="lres">Location Corrector result</param>
+		/// <param name="lres">Location Corrector result</param>
 		private void calcDiff( LCResult lres )
 		{
 			if (!LCRepository.m_useDiffCorrection)
@@ -186,7 +186,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// Adds to the passed X and Y coordinate the X and Y diffferences
 		/// </summary>
-		/// 1 <param name="xy">X and Y coordiante positions (this is in/out parameter)</param>
+		/// <param name="xy">X and Y coordiante positions (this is in/out parameter)</param>
 		private void  addDiff( int[] xy )
 		{
 			
@@ -201,7 +201,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// Sets flag indicating use X and Y differences upon output.
 		/// </summary>
-		/// 1 <param name="useDiffCorrection">flag if use diff correction</param>
+		/// <param name="useDiffCorrection">flag if use diff correction</param>
 		public virtual void  UseDiffCorrection( bool useDiffCorrection )
 		{
 			LCRepository.m_useDiffCorrection = useDiffCorrection;
@@ -212,7 +212,7 @@ namespace selnovia.lc
 		/// This function will calculate the speed of the device between two GPS packets
 		/// NOTE: Native: calcSpeedBetweenTwoPackets
 		/// </summary>
-		/// 1 <param name="gps1">the GPS of the first location</param>
+		/// <param name="gps1">the GPS of the first location</param>
 		/// <param name="gps2">the GPS of the second location</param>
 		/// <returns>the speed in mm per sec!!!</returns>
 		private int calcSpeedBetweenTwoPackets( GPSPacket gps1, GPSPacket gps2 )
@@ -236,7 +236,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: filterGPS
 		/// </summary>
-		/// 1 <param name="newGPSPacket">the new GPS packet for comparison</param>
+		/// <param name="newGPSPacket">the new GPS packet for comparison</param>
 		private void  filterGPS( GPSPacket newGPSPacket )
 		{
 			if (newGPSPacket.m_status == GPSStatus.GPS_NONE || newGPSPacket.m_status == GPSStatus.GPS_DELAY)
@@ -308,9 +308,9 @@ namespace selnovia.lc
 					LCRepository.m_lastReliableVelocity = 0;
 					if (LCRepository.m_lcGpsPacket.m_status == GPSStatus.GPS_VALID || LCRepository.m_lcGpsPacket.m_status == GPSStatus.GPS_NO_UPDATE)
 					{
-						bool hasLastResult = m_prevResult != null && (newGPSPacket.m_lat != m_prevResult.m_GPSlat || newGPSPacket.m_lon != m_prevResult.m_GPSlon);
-						bool gpsChanged = newGPSPacket.m_lat == LCRepository.m_prevGpsPacket.m_lat && newGPSPacket.m_lon == LCRepository.m_prevGpsPacket.m_lon && newGPSPacket.m_creationTime != LCRepository.m_prevGpsPacket.m_creationTime;
-						if (LCRepository.m_isInStop && hasLastResult && gpsChanged)
+						bool movedSinceLastResult = m_prevResult != null && (newGPSPacket.m_lat != m_prevResult.m_GPSlat || newGPSPacket.m_lon != m_prevResult.m_GPSlon);
+						bool gpsRepeated = newGPSPacket.m_lat == LCRepository.m_prevGpsPacket.m_lat && newGPSPacket.m_lon == LCRepository.m_prevGpsPacket.m_lon && newGPSPacket.m_creationTime != LCRepository.m_prevGpsPacket.m_creationTime;
+						if (LCRepository.m_isInStop && movedSinceLastResult && gpsRepeated)
 						{
 							LCRepository.m_ignoredStoppedGpsPacketCounter++;
 						}
@@ -358,9 +358,9 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: LcFilter
 		/// </summary>
-		/// 1 <param name="newGPSPacket">new GPS packet</param>
+		/// <param name="newGPSPacket">new GPS packet</param>
 		/// <param name="outLCResultGPSPacket">(GPS packet)</param>
-		/// 4 <param name="outLCResult">(Location Corrector result)</param>
+		/// <param name="outLCResult">(Location Corrector result)</param>
 		/// <returns>error code</returns>
 		public virtual int filter( GPSPacket newGPSPacket, GPSPacket outLCResultGPSPacket, LCResult outLCResult )
 		{
@@ -532,11 +532,11 @@ namespace selnovia.lc
 				
 				if (LCRepository.m_isPedestrian)
 				{
-					int m_routeType = LCRepository.m_repository.getSegmentRoadType(lcResult.m_linkID);
-					int m_streetWidthM = Segment.calculateRoadEstimateWidth(m_routeType) >> 1;
+					int roadType = LCRepository.m_repository.getSegmentRoadType(lcResult.m_linkID);
+					int halfStreetWidthM = Segment.calculateRoadEstimateWidth(roadType) >> 1;
 					int xDistToRoad = LCRepository.m_projectedGPSPoint[0] - lcResult.m_xPosition;
 					int yDistToRoad = LCRepository.m_projectedGPSPoint[1] - lcResult.m_yPosition;
-					int distToRoad = MathUtil.sqrt(xDistToRoad * xDistToRoad + yDistToRoad * yDistToRoad) - m_streetWidthM;
+					int distToRoad = MathUtil.sqrt(xDistToRoad * xDistToRoad + yDistToRoad * yDistToRoad) - halfStreetWidthM;
 					lcResult.m_pedIsOnRoad = false;
 					if (distToRoad < LCRepository.s_PED_ATTACH_DISTANCE)
 					{
@@ -579,7 +579,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: do_motion_prediction
 		/// </summary>
-		/// 1 <param name="lcResult">Location Corrector result</param>
+		/// <param name="lcResult">Location Corrector result</param>
 		/// <param name="delayMotionPredictionInJunc">if delaymotionprediction</param>
 		private void  doMotionPrediction(LCResult lcResult, bool delayMotionPredictionInJunc)
 		{
@@ -629,7 +629,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: lc_calculate_delta_time
 		/// </summary>
-		/// 1 <param name="prevPacket">the 1st GPS packet</param>
+		/// <param name="prevPacket">the 1st GPS packet</param>
 		/// <param name="currPacket">the 2nd GPS packet</param>
 		/// <returns>delta time (milliseconds)</returns>
 		private int calculateDeltaTime( GPSPacket prevPacket, GPSPacket currPacket )
@@ -656,7 +656,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: lc_is_heading_reliable
 		/// </summary>
-		/// 1 <param name="packet">GPS packet</param>
+		/// <param name="packet">GPS packet</param>
 		/// <returns>validation status</returns>
 		private bool isHeadingReliable( GPSPacket packet )
 		{
@@ -667,7 +667,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: is_current_gps_packet_usable
 		/// </summary>
-		/// 1 <param name="prevGpsPacket">the previous GPS packet</param>
+		/// <param name="prevGpsPacket">the previous GPS packet</param>
 		/// <param name="currGpsPacket">the current GPS packet</param>
 		/// <returns>validation status</returns>
 		private bool isCurrentGpsPacketUsable( GPSPacket prevGpsPacket, GPSPacket currGpsPacket )
@@ -705,7 +705,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: calculateSpeedChange
 		/// </summary>
-		/// 1 <param name="deltaTimeMiliSec">Delta time in miliseconds</param>
+		/// <param name="deltaTimeMiliSec">Delta time in miliseconds</param>
 		/// <param name="prevGpsPacketVelocity">previous GPS velocity</param>
 		/// <param name="currGpsPacketVelocity">current GPS velocity</param>
 		/// <returns>the change of speed (in mm/s^2)</returns>
@@ -722,7 +722,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: calculateHeadingChangePerSec
 		/// </summary>
-		/// 1 <param name="deltaTimeMiliSec">Delta time in miliseconds</param>
+		/// <param name="deltaTimeMiliSec">Delta time in miliseconds</param>
 		/// <param name="prevGpsPacketHeading">previous GPS heading</param>
 		/// <param name="currGpsPacketHeading">current GPS heading</param>
 		/// <returns>the change of direction (in mdegrees/s)</returns>
@@ -742,7 +742,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: has_car_stopped_by_speed
 		/// </summary>
-		/// 1 <param name="gpsPacket">GPS packet</param>
+		/// <param name="gpsPacket">GPS packet</param>
 		/// <returns>validation status</returns>
 		private bool hasCarStoppedBySpeed( GPSPacket gpsPacket )
 		{
@@ -864,7 +864,7 @@ namespace selnovia.lc
 		/// http://en.wikipedia.org/wiki/Recursion
 		/// NOTE: Native: expand_root
 		/// </summary>
-		/// 1 <param name="root">the root segment</param>
+		/// <param name="root">the root segment</param>
 		/// <param name="isRootInCoverRadius">is the root in the cover radius</param>
 		/// <param name="travelDistance">the distance traveled</param>
 		private void  expandRoot( CandidateLink root, bool isRootInCoverRadius, int travelDistance )
@@ -1148,7 +1148,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: add_root
 		/// </summary>
-		/// 1 <param name="root">the root to be added</param>
+		/// <param name="root">the root to be added</param>
 		private void  addRoot( CandidateLink root )
 		{
 			// check if it already in the array
@@ -1182,7 +1182,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: remove_root
 		/// </summary>
-		/// 1 <param name="index">the index</param>
+		/// <param name="index">the index</param>
 		/// <returns>the candidate root removed</returns>
 		private CandidateLink removeRoot( int index )
 		{
@@ -1255,7 +1255,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: is_segment_in_cover_radius
 		/// </summary>
-		/// 1 <param name="segment">the segment to check</param>
+		/// <param name="segment">the segment to check</param>
 		/// <returns>validation status</returns>
 		private bool isSegmentInCoverRadius( Segment segment )
 		{
@@ -1270,7 +1270,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: is_segment_in_cover_radius
 		/// </summary>
-		/// 1 <param name="link">the link to check</param>
+		/// <param name="link">the link to check</param>
 		/// <returns>validation status</returns>
 		private bool isEndPointInCoverRadius( CandidateLink link )
 		{
@@ -1294,7 +1294,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: is_close_to_main_route
 		/// </summary>
-		/// 1 <param name="pX">center X point</param>
+		/// <param name="pX">center X point</param>
 		/// <param name="pY">center Y point</param>
 		/// <param name="maxDist">cover radius distance</param>
 		/// <returns>validation status</returns>
@@ -1308,7 +1308,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: find_closest_segment_on_route
 		/// </summary>
-		/// 1 <param name="centerX">the center X point</param>
+		/// <param name="centerX">the center X point</param>
 		/// <param name="centerY">the center Y point</param>
 		/// <param name="radius">the radius within the center</param>
 		/// <returns>the segment ID</returns>
@@ -1562,7 +1562,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: predict_next_position
 		/// </summary>
-		/// 1 <param name="lcResult">Location Corrector result</param>
+		/// <param name="lcResult">Location Corrector result</param>
 		/// <param name="delayMotionPredictionInJunc">if delay motion prediction</param>
 		/// <returns>validation status</returns>
 		private bool predictNextPosition( LCResult lcResult, bool delayMotionPredictionInJunc )
@@ -1806,7 +1806,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: should_count_junction_in_motion_predict
 		/// </summary>
-		/// 1 <param name="lcResult">Location Corrector result</param>
+		/// <param name="lcResult">Location Corrector result</param>
 		/// <returns>the validation status</returns>
 		private bool shouldCountJunctionInMotionPredict( LCResult lcResult )
 		{
@@ -1838,10 +1838,10 @@ namespace selnovia.lc
 				if (LCRepository.m_repository.isDestinationLink(m_winnerCandidate.m_link.m_linkID))
 				{
 					lcResult.m_distanceToDestination = m_winnerCandidate.m_link.m_distanceToDestination - lcResult.m_distanceOnLink;
-					int walkTime = m_winnerCandidate.m_link.m_distanceToDestination;
-					if (walkTime != 0)
+					int linkDistanceToDestination = m_winnerCandidate.m_link.m_distanceToDestination;
+					if (linkDistanceToDestination != 0)
 					{
-						lcResult.m_timeToDestination = (m_winnerCandidate.m_link.m_timeToDestination * lcResult.m_distanceToDestination) / walkTime;
+						lcResult.m_timeToDestination = (m_winnerCandidate.m_link.m_timeToDestination * lcResult.m_distanceToDestination) / linkDistanceToDestination;
 					}
 				}
 				else if (m_winnerCandidate.m_link.m_isFullLink)
@@ -1902,7 +1902,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// NOTE: Native: find_closest_point_on_route
 		/// </summary>
-		/// 1 <param name="centerX">the center X point</param>
+		/// <param name="centerX">the center X point</param>
 		/// <param name="centerY">the center Y point</param>
 		/// <param name="radius">the radius</param>
 		/// <returns>validation status</returns>
@@ -1944,7 +1944,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// Returns the candidate root links in the list
 		/// </summary>
-		/// 1 <returns>the list of candidate root links</returns>
+		/// <returns>the list of candidate root links</returns>
 		public virtual CandidateLink[] getCandidateRoots()
 		{
 			return LCRepository.m_candidateRoots;
@@ -1954,7 +1954,7 @@ namespace selnovia.lc
 		/// <summary>
 		/// Returns the candidate links in the list
 		/// </summary>
-		/// 1 <returns>the list of candidate links</returns>
+		/// <returns>the list of candidate links</returns>
 		public virtual CandidateLink[] getCandidateLinks()
 		{
 			return LCRepository.m_candidateLinks;

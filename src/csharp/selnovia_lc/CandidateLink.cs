@@ -209,7 +209,7 @@ namespace selnovia.lc
             }
             for (int i = 0; i < m_segment.m_nPoints - 1; i++)
             {
-                int pieceLength = (int)GeomUtils.pointToPointDistance(
+                int pieceLength = GeomUtils.pointToPointDistance(
                             m_segment.m_xPoints[i], m_segment.m_yPoints[i],
                             m_segment.m_xPoints[i + 1],
                             m_segment.m_yPoints[i + 1]);
@@ -223,7 +223,7 @@ namespace selnovia.lc
                     nextDistance = distance - pieceLength;
                 }
                 int currentProbability = -1;
-                int distanceToJoint = (int)GeomUtils.pointToLineSqrDistance(LCRepository.m_projectedGPSPoint[0],
+                int distanceToJoint = GeomUtils.pointToLineSqrDistance(LCRepository.m_projectedGPSPoint[0],
                         LCRepository.m_projectedGPSPoint[1], m_segment.m_xPoints[i], m_segment.m_yPoints[i],
                         m_segment.m_xPoints[i + 1], m_segment.m_yPoints[i + 1]);
                 if (distanceToJoint <= LCRepository.COVER_SQR_RADIUS)
@@ -234,13 +234,13 @@ namespace selnovia.lc
                     int azimuthOfLine = 0;
                     if (m_link.m_linkID > 0)
                     {
-                        azimuthOfLine = (int)GeomUtils.calculateAzimuth(m_segment.m_xPoints[i],
+                        azimuthOfLine = GeomUtils.calculateAzimuth(m_segment.m_xPoints[i],
                         m_segment.m_yPoints[i], m_segment.m_xPoints[i + 1],
                         m_segment.m_yPoints[i + 1]);
                     }
                     else
                     {
-                        azimuthOfLine = (int)GeomUtils.calculateAzimuth(m_segment.m_xPoints[i + 1],
+                        azimuthOfLine = GeomUtils.calculateAzimuth(m_segment.m_xPoints[i + 1],
                         m_segment.m_yPoints[i + 1], m_segment.m_xPoints[i],
                         m_segment.m_yPoints[i]);
                     }
@@ -393,7 +393,7 @@ namespace selnovia.lc
                     int azimuthOfLine = 0;
                     if (m_link.m_linkID > 0)
                     {
-                        azimuthOfLine = (int)GeomUtils.calculateAzimuth(
+                        azimuthOfLine = GeomUtils.calculateAzimuth(
                                 m_segment.m_xPoints[m_segment.m_nPoints - 2],
                                 m_segment.m_yPoints[m_segment.m_nPoints - 2],
                                 m_segment.m_xPoints[m_segment.m_nPoints - 1],
@@ -401,7 +401,7 @@ namespace selnovia.lc
                     }
                     else
                     {
-                        azimuthOfLine = (int)GeomUtils.calculateAzimuth(
+                        azimuthOfLine = GeomUtils.calculateAzimuth(
                                 m_segment.m_xPoints[1], m_segment.m_yPoints[1],
                                 m_segment.m_xPoints[0], m_segment.m_yPoints[0]);
                     }
@@ -409,7 +409,7 @@ namespace selnovia.lc
                     int azimuthOfSuccessor = 0;
                     if (successor.m_link.m_linkID > 0)
                     {
-                        azimuthOfSuccessor = (int)GeomUtils.calculateAzimuth(
+                        azimuthOfSuccessor = GeomUtils.calculateAzimuth(
                                 successor.m_segment.m_xPoints[0],
                                 successor.m_segment.m_yPoints[0],
                                 successor.m_segment.m_xPoints[1],
@@ -417,7 +417,7 @@ namespace selnovia.lc
                     }
                     else
                     {
-                        azimuthOfSuccessor = (int)GeomUtils.calculateAzimuth(
+                        azimuthOfSuccessor = GeomUtils.calculateAzimuth(
                                 successor.m_segment.m_xPoints[successor.m_segment.m_nPoints - 1],
                                 successor.m_segment.m_yPoints[successor.m_segment.m_nPoints - 1],
                                 successor.m_segment.m_xPoints[successor.m_segment.m_nPoints - 2],

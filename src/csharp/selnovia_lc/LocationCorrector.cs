@@ -262,8 +262,7 @@ namespace selnovia.lc
 			{
 				if (LCRepository.m_prevGpsPacket.m_status == GPSStatus.GPS_VALID)
 				{
-					int calcSpeed = calcSpeedBetweenTwoPackets(LCRepository.m_prevGpsPacket, newGPSPacket);
-					newGPSPacket.m_velocity = calcSpeed;
+					newGPSPacket.m_velocity = calcSpeedBetweenTwoPackets(LCRepository.m_prevGpsPacket, newGPSPacket);
 				}
 				else if (LCRepository.m_prevGpsPacket.m_status != GPSStatus.GPS_NONE && LCRepository.m_prevGpsPacket.m_status != GPSStatus.GPS_DELAY)
 				{
@@ -274,8 +273,7 @@ namespace selnovia.lc
 				}
 				else
 				{
-					int gcpvelocity = 0;
-					newGPSPacket.m_velocity = gcpvelocity;
+					newGPSPacket.m_velocity = 0;
 				}
 			}
 			
@@ -815,17 +813,15 @@ namespace selnovia.lc
 				
 				for (int i = 0; i < closestSegments.Length; i++)
 				{
-					CandidateLink cl = null;
-					
-					cl = CandidateLink.newInstance(closestSegments[i]);
-					if (cl != null && cl.m_link.m_isNavigable==true)
+					CandidateLink cl = CandidateLink.newInstance(closestSegments[i]);
+					if (cl != null && cl.m_link.m_isNavigable)
 					{
 						addRoot(cl);
 						hasEnoughData = true;
 					}
 					
 					cl = CandidateLink.newInstance(- closestSegments[i]);
-					if (cl != null && cl.m_link.m_isNavigable==true)
+					if (cl != null && cl.m_link.m_isNavigable)
 					{
 						addRoot(cl);
 						hasEnoughData = true;
@@ -885,7 +881,7 @@ namespace selnovia.lc
 						{
 							// check if the candidate is already expanded or not
 							CandidateLink candidate = null;
-							if (root.m_isExpanded == true)
+							if (root.m_isExpanded)
 								candidate = root.getAccessibleSuccessor(root.m_link.m_successors[counter]);
 							
 							if (candidate == null)
@@ -979,8 +975,7 @@ namespace selnovia.lc
 							}
 							else
 							{
-								int dist = travelDistance;
-								dist += cl.m_length;
+								int dist = travelDistance + cl.m_length;
 								expandRoot(cl, false, dist);
 								root.removeAccessibleSuccessor(i);
 							}
@@ -1018,8 +1013,7 @@ namespace selnovia.lc
 								}
 								else if (travelDistance < LCRepository.m_maxTravelOutOfCover)
 								{
-									int dist = travelDistance;
-									dist += candidate.m_length;
+									int dist = travelDistance + candidate.m_length;
 									
 									candidate.m_isOnWinnerPath = root.m_isOnWinnerPath;
 									candidate.m_isOnWinnerRoute = (root.m_isOnWinnerRoute) ? candidate.m_link.m_linkID == root.m_link.m_nextLink : false;
@@ -1718,10 +1712,7 @@ namespace selnovia.lc
 						
 						if (tempCandidate != null && (!LCRepository.m_isInTunnel || tempCandidate.m_segment.m_visualType == Segment.VISUAL_TYPE_TUNNEL))
 						{
-							if (tempCandidate != null)
-							{
-								candidateToFollow = tempCandidate;
-							}
+							candidateToFollow = tempCandidate;
 							if (candidateToFollow.m_link.m_linkID > 0)
 							{
 								pointIndex = 0;

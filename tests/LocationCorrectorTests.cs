@@ -7,7 +7,7 @@ using Xunit;
 namespace selnovia.tests
 {
     /// <summary>
-    /// The corrector's jobs on the sample map: route 1, 2, -3 (a tunnel), 4 from (0,0) north to (0,400),
+    /// The corrector driven over the sample map: route 1, 2, -3 (a tunnel), 4 from (0,0) north to (0,400),
     /// east to (400,400), north to (400,1000); one-way side street 5 west from (0,400).
     /// </summary>
     public class LocationCorrectorTests
